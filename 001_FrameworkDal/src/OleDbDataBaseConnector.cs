@@ -560,9 +560,35 @@ namespace Framework.Dal
             return tables;
         }
 
+        /// <summary>
+        /// Returns the columns of the table, read from a select that returns no rows, or null when
+        /// the name cannot be quoted or the select fails.
+        /// </summary>
         public DataColumnCollection GetColumnInformation(string tablename)
         {
-            
+            string quotedname;
+            try
+            {
+                connection.Open();
+                try
+                {
+                    // Quoting follows the provider's own rules, which needs an open connection.
+                    quotedname = new System.Data.OleDb.OleDbCommandBuilder().QuoteIdentifier(tablename, connection);
+                }
+                finally
+                {
+                    connection.Close();
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            Result result = ExecuteSelect("Select * from " + quotedname + " where 1=0");
+            if (result.Status == Result.STATUS.EXECUTE_OK)
+            {
+                return result.ResultDataSet.Tables[0].Columns;
+            }
             return null;
         }
 

@@ -38,7 +38,7 @@ namespace TestDal
             Result result = dbConnector.ExecuteSelect("Select * from VALX");
             
             listbox_results.Items.Add(result.Status.ToString());
-            if (result.Status == Result.STATUS.OK)
+            if (result.Status == Result.STATUS.EXECUTE_OK)
             {
                 DataTable dt = result.ResultDataSet.Tables[0];
                 for (int i = 0; i < dt.Rows.Count;i++)
@@ -64,7 +64,7 @@ namespace TestDal
             // Each click inserts another row with VAL10='OleDb10', so rows can accumulate when the
             // delete step fails.
             result = dbConnector.ExecuteInsert("Insert into VALX (VAL10,VAL20,VAL30,VAL40) VALUES ('OleDb10','OleDb20','OleDb30','OleDb40')");
-            if (result.Status == Result.STATUS.OK)
+            if (result.Status == Result.STATUS.EXECUTE_OK)
             {
                 listbox_results.Items.Add("Insert OK.");
             }
@@ -75,7 +75,7 @@ namespace TestDal
             
             
             result = dbConnector.ExecuteSelect("Select * from VALX");
-            if (result.Status == Result.STATUS.OK)
+            if (result.Status == Result.STATUS.EXECUTE_OK)
             {
                 DataTable dt = result.ResultDataSet.Tables[0];
                 for (int i = 0; i < dt.Rows.Count;i++)
@@ -96,7 +96,7 @@ namespace TestDal
             // Matches on VAL10, so every row that has that value is updated, not only the one
             // inserted just before.
             result = dbConnector.ExecuteUpdate("Update VALX set VAL40='OleDb40_u' where VAL10='OleDb10'");
-            if (result.Status == Result.STATUS.OK)
+            if (result.Status == Result.STATUS.EXECUTE_OK)
             {
                 listbox_results.Items.Add("Update OK.");
             }
@@ -106,7 +106,7 @@ namespace TestDal
             }
 
             result = dbConnector.ExecuteSelect("Select * from VALX");
-            if (result.Status == Result.STATUS.OK)
+            if (result.Status == Result.STATUS.EXECUTE_OK)
             {
                 DataTable dt = result.ResultDataSet.Tables[0];
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -125,7 +125,7 @@ namespace TestDal
             // Uses the same VAL10 match as the update, so it removes all rows with that value,
             // including any left by earlier runs.
             result = dbConnector.ExecuteDelete("Delete from VALX where VAL10='OleDb10'");
-            if (result.Status == Result.STATUS.OK)
+            if (result.Status == Result.STATUS.EXECUTE_OK)
             {
                 listbox_results.Items.Add("Delete OK.");
             }
@@ -135,7 +135,7 @@ namespace TestDal
             }
 
             result = dbConnector.ExecuteSelect("Select * from VALX");
-            if (result.Status == Result.STATUS.OK)
+            if (result.Status == Result.STATUS.EXECUTE_OK)
             {
                 DataTable dt = result.ResultDataSet.Tables[0];
                 for (int i = 0; i < dt.Rows.Count; i++)

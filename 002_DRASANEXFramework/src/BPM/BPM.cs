@@ -1,8 +1,8 @@
 using System;
 using System.Text;
 using System.Diagnostics;
-using DRASANEX.Framework.Log;
-using DRASANEX.Framework.Log.Enums;
+using Log = EVVINOR.Framework.Log;
+using static EVVINOR.Framework.Log.Enums;
 
 namespace DRASANEX.Framework.BPM
 {

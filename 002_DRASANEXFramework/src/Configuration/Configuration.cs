@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
-using DRASANEX.Framework.Dal;
-using DRASANEX.Framework.Dal.DBResult;
+using EVVINOR.Framework.Dal;
+using static EVVINOR.Framework.Dal.DBResult;
 
 namespace DRASANEX.Framework.Configuration
 {

@@ -1,7 +1,8 @@
 using System;
 using System.Collections;
 using System.Data;
-using DRASANEX.Framework.Dal.DBResult;
+using EVVINOR.Framework.Dal;
+using static EVVINOR.Framework.Dal.DBResult;
 using System.Data.OleDb;
 using MySql.Data.MySqlClient;
 
