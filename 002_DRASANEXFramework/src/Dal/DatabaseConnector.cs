@@ -504,16 +504,14 @@ namespace DRASANEX.Framework.Dal
         }
 
         /// <summary>
-        /// Returns the columns of the data set filled by the select, or null if the select did not
-        /// succeed.
+        /// Returns the columns of the named table, read from a select of no rows on the backquoted
+        /// name, or null if the select did not succeed.
         /// </summary>
         public DataColumnCollection GetColumnInformation(string tablename)
         {
             DataColumnCollection backvalue = null;
-            string[] param_names = { "@thetablename" };
-            object[] param_values = { tablename };
-            DB_STATUS dbstat = ExecuteSelectSafe(
-                "SHOW COLUMNS FROM 10cm_flux", param_names, param_values);
+            DB_STATUS dbstat = ExecuteSelect(
+                "SELECT * FROM `" + (tablename ?? "").Replace("`", "``") + "` WHERE 1=0");
             if (dbstat == DB_STATUS.EXECUTE_OK)
             {
                 backvalue = this.GetDataSet().Tables[0].Columns;

@@ -90,8 +90,7 @@ namespace EVVINOR.Framework.Dal
                     sqlresult = DBResult.DB_STATUS.EXECUTE_FAILED;
                 }
 
-                // This path swaps in a new connection instead of calling Close, so the connection
-                // it opened is never closed here.
+                mysqlconn.Close();
                 mysqlconn = new MySqlConnection(connstring);
             }
             catch (Exception e1)
@@ -361,8 +360,6 @@ namespace EVVINOR.Framework.Dal
                         // The procedure's result sets go into the DataSet, just as a select's do.
                         mysqladapter = new MySqlDataAdapter(_Sqlcmd);
                         dataset = new DataSet();
-                        // Nothing on this path closes the connection after Fill, so the connection
-                        // stays open when the method returns.
                         mysqladapter.Fill(dataset);
                         sqlresult = DBResult.DB_STATUS.EXECUTE_OK;
                     }
@@ -372,6 +369,7 @@ namespace EVVINOR.Framework.Dal
                         errormessage = errormessage + " " + paraminfo;
                         sqlresult = DBResult.DB_STATUS.EXECUTE_FAILED;
                     }
+                    mysqlconn.Close();
                 }
                 catch (Exception e)
                 {
