@@ -135,6 +135,7 @@ namespace Framework.Dal
                 try
                 {
                     OdbcCommand command = connection.CreateCommand();
+                    if (activetransaction) { command.Transaction = transaction; }
                     command.CommandType = CommandType.StoredProcedure;
                     command.CommandText = ProcName;
 
@@ -216,6 +217,7 @@ namespace Framework.Dal
                 try
                 {
                     OdbcCommand command = connection.CreateCommand();
+                    if (activetransaction) { command.Transaction = transaction; }
                     command.CommandText = Select_SQL;
                     command.CommandType = CommandType.Text;
                     OdbcDataAdapter adapter = new OdbcDataAdapter(command);
@@ -267,6 +269,7 @@ namespace Framework.Dal
                 try
                 {
                     OdbcCommand command = connection.CreateCommand();
+                    if (activetransaction) { command.Transaction = transaction; }
                     command.CommandText = Select_SQL;
                     command.CommandType = CommandType.Text;
 
@@ -473,6 +476,7 @@ namespace Framework.Dal
                 try
                 {
                     OdbcCommand command = connection.CreateCommand();
+                    if (activetransaction) { command.Transaction = transaction; }
                     command.CommandText = SQL;
                     command.CommandType = CommandType.Text;
                     // Holds the count the driver reports; it stays unset if the statement throws.
@@ -528,6 +532,7 @@ namespace Framework.Dal
                 try
                 {
                     OdbcCommand command = connection.CreateCommand();
+                    if (activetransaction) { command.Transaction = transaction; }
                     command.CommandText = SQL;
                     command.CommandType = CommandType.Text;
 
@@ -597,7 +602,29 @@ namespace Framework.Dal
         /// <returns>Returns a collection of columns.</returns>
         public DataColumnCollection GetColumnInformation(string tablename)
         {
-            // Always returns null for this connector, so callers must handle a null collection.
+            string quotedname;
+            try
+            {
+                connection.Open();
+                try
+                {
+                    // Quoting follows the driver's own rules, which needs an open connection.
+                    quotedname = new OdbcCommandBuilder().QuoteIdentifier(tablename, connection);
+                }
+                finally
+                {
+                    connection.Close();
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            Result result = ExecuteSelect("Select * from " + quotedname + " where 1=0");
+            if (result.Status == Result.STATUS.EXECUTE_OK)
+            {
+                return result.ResultDataSet.Tables[0].Columns;
+            }
             return null;
         }
     }

@@ -10,7 +10,8 @@ namespace Backend.Tests
 {
     /// <summary>
     /// The jobs every connector does, run against VALX on rows whose VAL10 starts with the prefix.
-    /// sign is the provider's parameter marker: "?" binds by position, "@" or ":" by name.
+    /// sign is the provider's parameter marker: "?" binds by position, "@" or ":" by name; proc is
+    /// how the provider names procedure valx_put.
     /// </summary>
     static class ConnectorChecks
     {
@@ -21,7 +22,7 @@ namespace Backend.Tests
         static readonly string[] ValxColumns = { "VAL10", "VAL20", "VAL30", "VAL40" };
 
         /// <summary>001: select, safe select, non-query paths, stored procedure, transaction and schema.</summary>
-        public static void Result(IDataBaseConnector dal, string prefix, string sign, Func<Result> begin, Action<TRANSACTION> end)
+        public static void Result(IDataBaseConnector dal, string prefix, string sign, Func<Result> begin, Action<TRANSACTION> end, string proc = "valx_put")
         {
             Db.Clear(prefix);
             Db.CreateProcedure();
@@ -43,7 +44,7 @@ namespace Backend.Tests
             Assert.Equal(1, dal.ExecuteDelete("Delete from VALX where VAL10 like '" + prefix + "%'").NumberOfRowsAffected);
             Assert.Equal(0, Db.Count("VAL10 LIKE @p0", prefix + "%"));
 
-            Assert.Equal(Framework.Dal.Result.STATUS.EXECUTE_OK, dal.ExecuteStoredProc("valx_put", Names(sign, "p10"), new object[] { prefix + "proc" }).Status);
+            Assert.Equal(Framework.Dal.Result.STATUS.EXECUTE_OK, dal.ExecuteStoredProc(proc, Names(sign, "p10"), new object[] { prefix + "proc" }).Status);
             Assert.Equal(1, Db.Count("VAL10 = @p0 AND VAL20 = 'proc'", prefix + "proc"));
 
             Assert.Equal(Framework.Dal.Result.STATUS.CONNECTION_OK, begin().Status);
@@ -76,7 +77,7 @@ namespace Backend.Tests
         }
 
         /// <summary>003 (and 002's MySQL): every execute method with its row count, stored procedure and schema.</summary>
-        public static void Status(Evvinor.IDataBaseConnector dal, string prefix, string sign)
+        public static void Status(Evvinor.IDataBaseConnector dal, string prefix, string sign, string proc = "valx_put")
         {
             Db.Clear(prefix);
             Db.CreateProcedure();
@@ -104,7 +105,7 @@ namespace Backend.Tests
             Assert.Equal(1, dal.GetNrOfRowsAffected());
             Assert.Equal(0, Db.Count("VAL10 LIKE @p0", prefix + "%"));
 
-            Assert.Equal(ok, dal.ExecuteStoredProcedure("valx_put", new ArrayList(Names(sign, "p10")), new ArrayList { prefix + "proc" }));
+            Assert.Equal(ok, dal.ExecuteStoredProcedure(proc, new ArrayList(Names(sign, "p10")), new ArrayList { prefix + "proc" }));
             Assert.Equal("proc", dal.GetDataSet().Tables[0].Rows[0]["VAL20"]);
             // A second call on the same instance shows the first left the connection usable.
             Assert.Equal(ok, dal.ExecuteSelect("Select * from VALX where VAL10 = '" + prefix + "proc'"));

@@ -469,17 +469,49 @@ namespace EVVINOR.Framework.Dal
             return dataset;
         }
 
-        /// <summary>
-        /// The ODBC connector returns null for both schema calls, so callers must check for null.
-        /// </summary>
         public string[] GetTables()
         {
-            return null;
+            Odbcconn.Open();
+            DataTable tablelist = Odbcconn.GetSchema("Tables");
+            Odbcconn.Close();
+            string[] tablenames = new string[tablelist.Rows.Count];
+            for (int i = 0; i < tablelist.Rows.Count; i++)
+            {
+                tablenames[i] = "" + tablelist.Rows[i][2];
+            }
+            return tablenames;
         }
 
+        /// <summary>
+        /// Returns the columns of the table from a select of no rows, or null on failure.
+        /// </summary>
         public DataColumnCollection GetColumnInformation(string tablename)
         {
-            return null;
+            DataColumnCollection retval = null;
+            string quotedname;
+            try
+            {
+                Odbcconn.Open();
+                try
+                {
+                    // The driver's own quoting rules need an open connection.
+                    quotedname = new OdbcCommandBuilder().QuoteIdentifier(tablename, Odbcconn);
+                }
+                finally
+                {
+                    Odbcconn.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                return retval;
+            }
+            if (ExecuteSelect("Select * from " + quotedname + " where 1=0") == DBResult.DB_STATUS.EXECUTE_OK)
+            {
+                retval = GetDataSet().Tables[0].Columns;
+            }
+            return retval;
         }
 
         public string GetLastErrorMessage()
