@@ -546,9 +546,18 @@ namespace Framework.Dal
             return tables;
         }
 
+        /// <summary>
+        /// Returns the columns of the table, read from a select that returns no rows, or null when
+        /// the select fails.
+        /// </summary>
         public DataColumnCollection GetColumnInformation(string tablename)
         {
-            
+            string quotedname = new System.Data.SqlClient.SqlCommandBuilder().QuoteIdentifier(tablename);
+            Result result = ExecuteSelect("Select * from " + quotedname + " where 1=0");
+            if (result.Status == Result.STATUS.EXECUTE_OK)
+            {
+                return result.ResultDataSet.Tables[0].Columns;
+            }
             return null;
         }
 

@@ -521,20 +521,34 @@ namespace EVVINOR.Framework.Dal
         /* 
 		# Input: nothing
 		# Output: <array> object
-		# Description: not supported by this connector, returns null
+		# Description: the names of the tables, from the third column of the schema
 		*/
         public string[] GetTables()
         {
-            return null;
+            Sqlconn.Open();
+            DataTable tablelist = Sqlconn.GetSchema("Tables");
+            Sqlconn.Close();
+            string[] tablenames = new string[tablelist.Rows.Count];
+            for (int i = 0; i < tablelist.Rows.Count; i++)
+            {
+                tablenames[i] = "" + tablelist.Rows[i][2];
+            }
+            return tablenames;
         }
         /* 
 		# Input: <string> tablename
 		# Output: <array> object
-		# Description: not supported by this connector, returns null
+		# Description: the columns of the table from a select of no rows, null on failure
 		*/
         public System.Data.DataColumnCollection GetColumnInformation(string tablename)
         {
-            return null;
+            System.Data.DataColumnCollection retval = null;
+            string quotedname = new SqlCommandBuilder().QuoteIdentifier(tablename);
+            if (ExecuteSelect("Select * from " + quotedname + " where 1=0") == DBResult.DB_STATUS.EXECUTE_OK)
+            {
+                retval = GetDataSet().Tables[0].Columns;
+            }
+            return retval;
         }
 
         /* 
