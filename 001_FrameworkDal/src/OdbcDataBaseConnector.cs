@@ -16,7 +16,8 @@ namespace Framework.Dal
         /// </summary>
         private OdbcConnection connection;
         /// <summary>
-        /// Set only by BeginTransaction and used again only by EndTransaction.
+        /// Set only by BeginTransaction; the Execute methods enlist their commands in it until
+        /// EndTransaction.
         /// </summary>
         private OdbcTransaction transaction;
 
