@@ -151,7 +151,7 @@ namespace System.Data.OleDb
         /// <summary>
         /// Turns each :name marker outside quoted text into ?, leaving everything else as it is.
         /// </summary>
-        internal static string PositionalMarkers(string sql)
+        private static string PositionalMarkers(string sql)
         {
             StringBuilder result = new StringBuilder();
             char quote = '\0';

@@ -424,14 +424,7 @@ namespace SqlServerStandIn
             writer.Write((ushort)columns.Length);
             for (int i = 0; i < columns.Length; i++)
             {
-                Type type = reader.GetFieldType(i);
-                Column column = columns[i] = new Column { Type = 0xE7, Length = 8000 };
-                if (type == typeof(long) || type == typeof(uint) || type == typeof(ulong)) column = columns[i] = new Column { Type = 0x26, Length = 8 };
-                else if (type == typeof(int) || type == typeof(short) || type == typeof(ushort) || type == typeof(sbyte) || type == typeof(byte)) column = columns[i] = new Column { Type = 0x26, Length = 4 };
-                else if (type == typeof(double) || type == typeof(float) || type == typeof(decimal)) column = columns[i] = new Column { Type = 0x6D, Length = 8 };
-                else if (type == typeof(DateTime)) column = columns[i] = new Column { Type = 0x6F, Length = 8 };
-                else if (type == typeof(bool)) column = columns[i] = new Column { Type = 0x68, Length = 1 };
-                else if (type == typeof(byte[])) column = columns[i] = new Column { Type = 0xA5, Length = 8000 };
+                Column column = columns[i] = ColumnFor(reader.GetFieldType(i));
                 writer.Write(0);
                 writer.Write((ushort)0x0009);
                 writer.Write(column.Type);
@@ -440,6 +433,17 @@ namespace SqlServerStandIn
                 writer.Write(BVarchar(reader.GetName(i)));
             }
             return columns;
+        }
+
+        static Column ColumnFor(Type type)
+        {
+            if (type == typeof(long) || type == typeof(uint) || type == typeof(ulong)) return new Column { Type = 0x26, Length = 8 };
+            if (type == typeof(int) || type == typeof(short) || type == typeof(ushort) || type == typeof(sbyte) || type == typeof(byte)) return new Column { Type = 0x26, Length = 4 };
+            if (type == typeof(double) || type == typeof(float) || type == typeof(decimal)) return new Column { Type = 0x6D, Length = 8 };
+            if (type == typeof(DateTime)) return new Column { Type = 0x6F, Length = 8 };
+            if (type == typeof(bool)) return new Column { Type = 0x68, Length = 1 };
+            if (type == typeof(byte[])) return new Column { Type = 0xA5, Length = 8000 };
+            return new Column { Type = 0xE7, Length = 8000 };
         }
 
         public void Row(Column[] columns, MySqlDataReader reader)
