@@ -3,7 +3,8 @@
 // keeps the names the connectors use and hands every call on to System.Data.Odbc:
 // Data Source -> DSN, User Id -> UID, Password -> PWD; Provider is kept for the Provider property.
 // Parameters bind by position as in OLE DB: ? markers pass through, and OraOLEDB-style :name
-// markers outside quotes become ?. Only the members the project's connectors call are here.
+// markers outside quotes become ?. Oracle's SYSTIMESTAMP outside quotes becomes MariaDB's
+// CURRENT_TIMESTAMP(6). Only the members the project's connectors call are here.
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.Odbc;
@@ -149,7 +150,8 @@ namespace System.Data.OleDb
         }
 
         /// <summary>
-        /// Turns each :name marker outside quoted text into ?, leaving everything else as it is.
+        /// Turns each :name marker outside quoted text into ? and each SYSTIMESTAMP word there into
+        /// CURRENT_TIMESTAMP(6), leaving everything else as it is.
         /// </summary>
         private static string PositionalMarkers(string sql)
         {
@@ -170,6 +172,14 @@ namespace System.Data.OleDb
                 {
                     while (i + 1 < sql.Length && (char.IsLetterOrDigit(sql[i + 1]) || sql[i + 1] == '_')) { i++; }
                     result.Append('?');
+                    continue;
+                }
+                else if (char.IsLetterOrDigit(c) || c == '_')
+                {
+                    int start = i;
+                    while (i + 1 < sql.Length && (char.IsLetterOrDigit(sql[i + 1]) || sql[i + 1] == '_')) { i++; }
+                    string word = sql.Substring(start, i - start + 1);
+                    result.Append(word.Equals("SYSTIMESTAMP", StringComparison.OrdinalIgnoreCase) ? "CURRENT_TIMESTAMP(6)" : word);
                     continue;
                 }
                 result.Append(c);

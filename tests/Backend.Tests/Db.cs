@@ -7,7 +7,7 @@ namespace Backend.Tests
 {
     /// <summary>
     /// Connection strings of the local MariaDB and direct access to it for arranging and checking
-    /// rows. The tests need the database that db/start.sh brings up and ODBCINI set to
+    /// rows. The tests need the database that scripts/setup.sh brings up and ODBCINI set to
     /// stubs/odbc.ini.
     /// </summary>
     static class Db
@@ -39,15 +39,20 @@ namespace Backend.Tests
 
         public static long Count(string where, params object[] values)
         {
+            return (long)Scalar("SELECT COUNT(*) FROM VALX WHERE " + where, values);
+        }
+
+        public static object Scalar(string sql, params object[] values)
+        {
             using (MySqlConnection connection = new MySqlConnection(MySql))
-            using (MySqlCommand command = new MySqlCommand("SELECT COUNT(*) FROM VALX WHERE " + where, connection))
+            using (MySqlCommand command = new MySqlCommand(sql, connection))
             {
                 for (int i = 0; i < values.Length; i++)
                 {
                     command.Parameters.AddWithValue("@p" + i, values[i]);
                 }
                 connection.Open();
-                return (long)command.ExecuteScalar();
+                return command.ExecuteScalar();
             }
         }
 

@@ -41,17 +41,18 @@ namespace Backend.Tests
         }
 
         /// <summary>
-        /// The INSERT reaches MariaDB through the OLE DB stand-in, which has no SYSTIMESTAMP: the
-        /// code's own error path prints the database's answer and writes no row.
+        /// The INSERT with Oracle's SYSTIMESTAMP goes through the OLE DB stand-in and writes one
+        /// META_LOG row stamped by the database during the call.
         /// </summary>
         [Fact]
-        public void Database_ReportsTheDatabaseAnswerOnTheConsole()
+        public void Database_WritesOneRowStampedDuringTheCall()
         {
             Db.Run("DELETE FROM META_LOG WHERE logmodule = 'LogTests'");
             Log log = new Log("", Db.OleDb);
             TextWriter console = Console.Out;
             StringWriter printed = new StringWriter();
             Console.SetOut(printed);
+            DateTime before = (DateTime)Db.Scalar("SELECT NOW(6)");
             try
             {
                 log.WriteLog(Enums.LogType.Action, "to database", "LogTests", Enums.Actor.User, Enums.Medium.Database);
@@ -60,8 +61,12 @@ namespace Backend.Tests
             {
                 Console.SetOut(console);
             }
-            Assert.Contains("Unknown column 'systimestamp'", printed.ToString());
-            Assert.Equal(0, Db.Run("DELETE FROM META_LOG WHERE logmodule = 'LogTests'"));
+            DateTime after = (DateTime)Db.Scalar("SELECT NOW(6)");
+            Assert.Equal("", printed.ToString());
+            Assert.Equal(1L, Db.Scalar("SELECT COUNT(*) FROM META_LOG WHERE logmodule = 'LogTests'"));
+            Assert.Equal(1L, Db.Scalar("SELECT COUNT(*) FROM META_LOG WHERE logmodule = 'LogTests' AND logtype = 'Action' "
+                + "AND logactor = 'User' AND logmachine = @p0 AND logmessage = 'to database' "
+                + "AND logdts BETWEEN @p1 AND @p2", Environment.MachineName, before, after));
         }
     }
 }
