@@ -65,6 +65,10 @@ namespace Framework.Dal
             }
             catch (Exception e)
             {
+                // Closes a connection this call opened; the connection of an active transaction
+                // stays open.
+                if (!activetransaction && connection.State == ConnectionState.Open)
+                    connection.Close();
                 result.Status = Result.STATUS.CONNECTION_FAILED;
                 result.ResultException = e;
             }
@@ -78,30 +82,35 @@ namespace Framework.Dal
         /// <param name="transactionend">Indicates whether we want to do a rollbacj or a commit.</param>
         public void EndTransaction(TRANSACTION transactionend)
         {
-            // check indicator for end
-            switch (transactionend)
+            try
             {
-                // Call only after a successful BeginTransaction; with no transaction the field is
-                // null and Commit or Rollback throws. Nothing here catches that, so it reaches the
-                // caller.
-                case TRANSACTION.Commit:
-                    transaction.Commit();
-                    break;
+                // check indicator for end
+                switch (transactionend)
+                {
+                    // Call only after a successful BeginTransaction; with no transaction the field is
+                    // null and Commit or Rollback throws. Nothing here catches that, so it reaches the
+                    // caller.
+                    case TRANSACTION.Commit:
+                        transaction.Commit();
+                        break;
 
-                case TRANSACTION.Rollback:
-                // Any value other than Commit rolls back, so an unknown value discards the work
-                // instead of keeping it.
-                default:
-                    transaction.Rollback();
-                    break;
+                    case TRANSACTION.Rollback:
+                    // Any value other than Commit rolls back, so an unknown value discards the work
+                    // instead of keeping it.
+                    default:
+                        transaction.Rollback();
+                        break;
+                }
             }
+            finally
+            {
+                // do cleanup
+                activetransaction = false;
 
-            // do cleanup
-            activetransaction = false;
-
-            // Checked so a connection that is already closed is not closed again.
-            if (connection.State == ConnectionState.Open)
-                connection.Close();
+                // Checked so a connection that is already closed is not closed again.
+                if (connection.State == ConnectionState.Open)
+                    connection.Close();
+            }
         }
 
         /// <summary>
@@ -584,11 +593,18 @@ namespace Framework.Dal
         /// <returns>Returns the names of the tables.</returns>
         public string[] GetTables()
         {
-            // Opens unconditionally and has no try, so call this outside a transaction: an already
+            // Opens unconditionally and has no catch, so call this outside a transaction: an already
             // open connection makes Open throw, and any error reaches the caller.
             connection.Open();
-            DataTable table = connection.GetSchema("Tables");
-            connection.Close();
+            DataTable table;
+            try
+            {
+                table = connection.GetSchema("Tables");
+            }
+            finally
+            {
+                connection.Close();
+            }
 
             string[] tables = new string[table.Rows.Count];
 
@@ -641,6 +657,8 @@ namespace Framework.Dal
                             typedtype = Type.GetType("System.DateTime");
                         if (maximumlength.Contains("int"))
                             typedtype = Type.GetType("System.Int32");
+                        if (maximumlength.Contains("bigint"))
+                            typedtype = Type.GetType("System.Int64");
                         if (maximumlength.Contains("float"))
                             typedtype = Type.GetType("System.Single");
                         // This must stay after the "int" check so that "tinyint(1)" ends as Int16
@@ -648,7 +666,7 @@ namespace Framework.Dal
                         if (maximumlength.Contains("tinyint"))
                             typedtype = Type.GetType("System.Int16");
                         if (maximumlength.Contains("text"))
-                            typedtype = Type.GetType("System.Byte[]");
+                            typedtype = Type.GetType("System.String");
 
                         DataColumn column;
 

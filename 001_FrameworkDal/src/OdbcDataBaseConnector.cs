@@ -65,6 +65,10 @@ namespace Framework.Dal
             }
             catch (Exception e)
             {
+                // Closes a connection this call opened; the connection of an active transaction
+                // stays open.
+                if (!activetransaction && connection.State == ConnectionState.Open)
+                    connection.Close();
                 result.Status = Result.STATUS.CONNECTION_FAILED;
                 result.ResultException = e;
             }
@@ -78,28 +82,33 @@ namespace Framework.Dal
         /// <param name="transactionend">Indicates whether we want to do a rollbacj or a commit.</param>
         public void EndTransaction(TRANSACTION transactionend)
         {
-            // check indicator for end
-            switch (transactionend)
+            try
             {
-                // Call only after a successful BeginTransaction; with no transaction the field is
-                // null and this throws to the caller.
-                case TRANSACTION.Commit:
-                    transaction.Commit();
-                    break;
+                // check indicator for end
+                switch (transactionend)
+                {
+                    // Call only after a successful BeginTransaction; with no transaction the field is
+                    // null and this throws to the caller.
+                    case TRANSACTION.Commit:
+                        transaction.Commit();
+                        break;
 
-                case TRANSACTION.Rollback:
-                // Anything other than Commit rolls back.
-                default:
-                    transaction.Rollback();
-                    break;
+                    case TRANSACTION.Rollback:
+                    // Anything other than Commit rolls back.
+                    default:
+                        transaction.Rollback();
+                        break;
+                }
             }
+            finally
+            {
+                // do cleanup
+                activetransaction = false;
 
-            // do cleanup
-            activetransaction = false;
-
-            // Checked so a closed connection is not closed a second time.
-            if (connection.State == ConnectionState.Open)
-                connection.Close();
+                // Checked so a closed connection is not closed a second time.
+                if (connection.State == ConnectionState.Open)
+                    connection.Close();
+            }
         }
 
         /// <summary>
@@ -584,8 +593,15 @@ namespace Framework.Dal
             // Opens unconditionally and catches nothing, so call this outside a transaction.
             // Errors reach the caller.
             connection.Open();
-            DataTable table = connection.GetSchema("Tables");
-            connection.Close();
+            DataTable table;
+            try
+            {
+                table = connection.GetSchema("Tables");
+            }
+            finally
+            {
+                connection.Close();
+            }
 
             string[] tables = new string[table.Rows.Count];
 

@@ -41,14 +41,18 @@ namespace Framework.Dal
             try
             {
                 connection.Open();
-                // If BeginTransaction throws after Open succeeded, the connection stays open but
-                // activetransaction stays false. The next Execute call will then fail on Open.
                 transaction = connection.BeginTransaction();
                 activetransaction = true;
                 result.Status = Result.STATUS.CONNECTION_OK;
             }
             catch (Exception ex)
             {
+                // Closes a connection this call opened; the connection of an active transaction
+                // stays open.
+                if (!activetransaction && connection.State == System.Data.ConnectionState.Open)
+                {
+                    connection.Close();
+                }
                 result.Status = Result.STATUS.CONNECTION_FAILED;
                 result.ResultException = ex;
             }
@@ -62,29 +66,33 @@ namespace Framework.Dal
         /// </summary>
         public void EndTransaction(TRANSACTION transactionend) 
         {
-            switch (transactionend)
+            try
             {
-                case TRANSACTION.Commit:
-                    transaction.Commit();
-                    break;
-                case TRANSACTION.Rollback:
-                    transaction.Rollback();
-                    break;
-                // Any value other than Commit is treated as a rollback, so an unknown value never
-                // commits.
-                default:
-                    transaction.Rollback();
-                    break;
+                switch (transactionend)
+                {
+                    case TRANSACTION.Commit:
+                        transaction.Commit();
+                        break;
+                    case TRANSACTION.Rollback:
+                        transaction.Rollback();
+                        break;
+                    // Any value other than Commit is treated as a rollback, so an unknown value never
+                    // commits.
+                    default:
+                        transaction.Rollback();
+                        break;
+                }
             }
-
-            // The flag is cleared before Close, so later calls go back to opening and closing per
-            // call. If Commit throws, though, neither this line nor Close runs.
-            activetransaction = false;
-            if (connection.State == System.Data.ConnectionState.Open)
+            finally
             {
-                connection.Close();
+                // The flag is cleared before Close, so later calls go back to opening and closing per
+                // call. This runs even if Commit throws.
+                activetransaction = false;
+                if (connection.State == System.Data.ConnectionState.Open)
+                {
+                    connection.Close();
+                }
             }
-        
         }
         #endregion
 
@@ -548,8 +556,15 @@ namespace Framework.Dal
         public string[] GetTables()
         {
             connection.Open();
-            DataTable dt = connection.GetSchema("Tables");
-            connection.Close();
+            DataTable dt;
+            try
+            {
+                dt = connection.GetSchema("Tables");
+            }
+            finally
+            {
+                connection.Close();
+            }
             string[] tables = new string[dt.Rows.Count];
             for (int i = 0; i < dt.Rows.Count; i++)
             {

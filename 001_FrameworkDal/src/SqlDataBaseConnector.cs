@@ -48,6 +48,12 @@ namespace Framework.Dal
             }
             catch (Exception ex)
             {
+                // Closes a connection this call opened; the connection of an active transaction
+                // stays open.
+                if (!activetransaction && connection.State == System.Data.ConnectionState.Open)
+                {
+                    connection.Close();
+                }
                 result.Status = Result.STATUS.CONNECTION_FAILED;
                 result.ResultException = ex;
             }
@@ -61,26 +67,30 @@ namespace Framework.Dal
         /// </summary>
         public void EndTransaction(TRANSACTION transactionend)
         {
-             switch (transactionend)
+            try
             {
-                case TRANSACTION.Commit:
-                    transaction.Commit();
-                    break;
-                case TRANSACTION.Rollback:
-                    transaction.Rollback();
-                    break;
-                // Any value other than Commit rolls back.
-                default:
-                    transaction.Rollback();
-                    break;
+                switch (transactionend)
+                {
+                    case TRANSACTION.Commit:
+                        transaction.Commit();
+                        break;
+                    case TRANSACTION.Rollback:
+                        transaction.Rollback();
+                        break;
+                    // Any value other than Commit rolls back.
+                    default:
+                        transaction.Rollback();
+                        break;
+                }
             }
-
-            // If Commit throws, this flag and the Close below are skipped, and the connection
-            // stays open.
-            activetransaction = false;
-            if (connection.State == System.Data.ConnectionState.Open)
+            finally
             {
-                connection.Close();
+                // Runs even if Commit throws, so the flag is cleared and the connection closed.
+                activetransaction = false;
+                if (connection.State == System.Data.ConnectionState.Open)
+                {
+                    connection.Close();
+                }
             }
         }
         #endregion
@@ -535,8 +545,15 @@ namespace Framework.Dal
         public string[] GetTables()
         {
             connection.Open();
-            DataTable dt = connection.GetSchema("Tables");
-            connection.Close();
+            DataTable dt;
+            try
+            {
+                dt = connection.GetSchema("Tables");
+            }
+            finally
+            {
+                connection.Close();
+            }
             string[] tables = new string[dt.Rows.Count];
             for (int i = 0; i < dt.Rows.Count; i++)
             {

@@ -62,6 +62,15 @@ namespace Backend.Tests
             Db.Clear(prefix);
         }
 
+        /// <summary>001: a commit on a connection the server has dropped throws, and still ends the transaction.</summary>
+        public static void CommitOnDroppedConnection(IDataBaseConnector dal, Func<Result> begin, Action<TRANSACTION> end)
+        {
+            begin();
+            Db.Run("KILL CONNECTION " + dal.ExecuteSelect("Select CONNECTION_ID()").ResultDataSet.Tables[0].Rows[0][0]);
+            Assert.ThrowsAny<Exception>(() => end(TRANSACTION.Commit));
+            Assert.Equal(Framework.Dal.Result.STATUS.EXECUTE_OK, dal.ExecuteNonQuery("Delete from VALX where 1=0").Status);
+        }
+
         /// <summary>001: a bad statement, unequal parameter arrays and a server that cannot be reached.</summary>
         public static void ResultFailures(IDataBaseConnector dal, IDataBaseConnector unreachable)
         {
@@ -125,6 +134,7 @@ namespace Backend.Tests
             Assert.Contains("did not match", dal.GetLastErrorMessage());
 
             Assert.Equal(Evvinor.DBResult.DB_STATUS.CONNECTION_FAILED, unreachable.ExecuteInsert("Insert into VALX (VAL10) VALUES ('never')"));
+            Assert.DoesNotContain("your_password", unreachable.GetLastErrorMessage());
             Assert.False(unreachable.TestConnection());
             Assert.StartsWith("error: ", unreachable.GetLastErrorMessage());
         }

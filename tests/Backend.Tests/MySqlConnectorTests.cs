@@ -1,3 +1,6 @@
+using System;
+using System.Data;
+using System.Linq;
 using Framework.Dal;
 using Xunit;
 using Drasanex = DRASANEX.Framework.Dal;
@@ -9,12 +12,16 @@ namespace Backend.Tests
     public class MySqlConnectorTests
     {
         const string NoServer = "Server=127.0.0.1;Port=1;Database=devdb;Uid=testuser;Pwd=your_password;Connection Timeout=2;";
+        const string TypedTable = "CREATE TABLE IF NOT EXISTS COLUMN_TYPES (B BIGINT, T TEXT)";
+        static readonly Type[] BigintAndText = { typeof(long), typeof(string) };
 
         [Fact]
         public void FrameworkDal_Jobs()
         {
             MySQLDatabaseConnector dal = new MySQLDatabaseConnector(Db.MySql);
             ConnectorChecks.Result(dal, "fm_", "@", dal.BeginTransaction, dal.EndTransaction);
+            Db.Run(TypedTable);
+            Assert.Equal(BigintAndText, dal.GetColumnInformation("COLUMN_TYPES").Cast<DataColumn>().Select(c => c.DataType));
         }
 
         [Fact]
@@ -38,7 +45,10 @@ namespace Backend.Tests
         [Fact]
         public void Evvinor_Jobs()
         {
-            ConnectorChecks.Status(new Evvinor.MySQLDatabaseConnector(Db.MySql), "em_", "@");
+            Evvinor.MySQLDatabaseConnector dal = new Evvinor.MySQLDatabaseConnector(Db.MySql);
+            ConnectorChecks.Status(dal, "em_", "@");
+            Db.Run(TypedTable);
+            Assert.Equal(BigintAndText, dal.GetColumnInformation("COLUMN_TYPES").Cast<DataColumn>().Select(c => c.DataType));
         }
 
         [Fact]

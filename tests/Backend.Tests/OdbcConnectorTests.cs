@@ -17,6 +17,7 @@ namespace Backend.Tests
         {
             OdbcDataBaseConnector dal = new OdbcDataBaseConnector(Odbc);
             ConnectorChecks.Result(dal, "fc_", "?", dal.BeginTransaction, dal.EndTransaction, Proc);
+            ConnectorChecks.CommitOnDroppedConnection(dal, dal.BeginTransaction, dal.EndTransaction);
         }
 
         [Fact]

@@ -12,6 +12,7 @@ namespace Backend.Tests
         {
             OleDbDataBaseConnector dal = new OleDbDataBaseConnector(Db.OleDb);
             ConnectorChecks.Result(dal, "fo_", "?", dal.BeginTransaction, dal.EndTransaction);
+            ConnectorChecks.CommitOnDroppedConnection(dal, dal.BeginTransaction, dal.EndTransaction);
             Db.Run("INSERT INTO VALX (VAL10, VAL20) VALUES ('fo_named', ':no')");
             Result byName = dal.ExecuteSelectSafe("Select VAL20 from VALX where VAL10 = :k and VAL20 = ':no'", new[] { ":k" }, new object[] { "fo_named" });
             Assert.Equal(":no", byName.ResultDataSet.Tables[0].Rows[0][0]);

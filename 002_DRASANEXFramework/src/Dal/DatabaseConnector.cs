@@ -133,9 +133,9 @@ namespace DRASANEX.Framework.Dal
             {
                 if (e1 != null)
                 {
-                    // Connection failures put the connection string in the error message, so
-                    // GetLastErrorMessage may expose credentials.
-                    this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                    // Connection failures keep only the driver's message, so GetLastErrorMessage
+                    // does not expose the credentials in the connection string.
+                    this.errormessage = e1.Message;
                 }
                 else
                 {
@@ -181,7 +181,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -212,7 +212,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -249,7 +249,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -278,7 +278,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -311,7 +311,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -340,7 +340,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -372,7 +372,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -421,7 +421,7 @@ namespace DRASANEX.Framework.Dal
                 }
                 catch (Exception e)
                 {
-                    this.errormessage = this.mysqlconn.ConnectionString + " " + e.Message;
+                    this.errormessage = e.Message;
                     this.errormessage += " " + totalstring;
                     dbstat = DB_STATUS.CONNECTION_FAILED;
                 }
@@ -472,7 +472,7 @@ namespace DRASANEX.Framework.Dal
             }
             catch (Exception e1)
             {
-                this.errormessage = this.mysqlconn.ConnectionString + " " + e1.Message;
+                this.errormessage = e1.Message;
                 dbstat = DB_STATUS.CONNECTION_FAILED;
             }
             return dbstat;
@@ -485,13 +485,20 @@ namespace DRASANEX.Framework.Dal
 
         /// <summary>
         /// Not wrapped in try/catch, so connection or schema errors reach the caller; a failure
-        /// after Open leaves the connection open.
+        /// after Open still closes the connection.
         /// </summary>
         public string[] GetTables()
         {
             this.mysqlconn.Open();
-            DataTable mySQLTables = this.mysqlconn.GetSchema("Tables");
-            this.mysqlconn.Close();
+            DataTable mySQLTables;
+            try
+            {
+                mySQLTables = this.mysqlconn.GetSchema("Tables");
+            }
+            finally
+            {
+                this.mysqlconn.Close();
+            }
             string[] backvalues = new string[mySQLTables.Rows.Count];
             for (int i = 0; i < mySQLTables.Rows.Count; i++)
             {

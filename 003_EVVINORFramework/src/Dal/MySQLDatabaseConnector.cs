@@ -95,8 +95,8 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e1)
             {
-                // The connection string, with any credentials in it, goes into the error message.
-                if (e1 != null) errormessage = mysqlconn.ConnectionString + " " + e1.Message;
+                // Only the driver's message is kept, not the connection string and its credentials.
+                if (e1 != null) errormessage = e1.Message;
                 else errormessage = stmnt + "Exception e1 is null?";
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
@@ -140,7 +140,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -171,7 +171,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -203,7 +203,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -232,7 +232,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -264,7 +264,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -293,7 +293,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -325,7 +325,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult= DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -373,7 +373,7 @@ namespace EVVINOR.Framework.Dal
                 }
                 catch (Exception e)
                 {
-                    errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                    errormessage = e.Message;
                     errormessage = errormessage + " " + paraminfo;
                     sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
                 }
@@ -420,7 +420,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception e)
             {
-                errormessage = mysqlconn.ConnectionString + " " + e.Message;
+                errormessage = e.Message;
                 sqlresult = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return sqlresult;
@@ -444,14 +444,21 @@ namespace EVVINOR.Framework.Dal
         }
 
         /// <summary>
-        /// Opened and closed with no try, so a connection error throws to the caller. The third
+        /// Opened and closed with no catch, so a connection error throws to the caller. The third
         /// column of the schema table holds the table name.
         /// </summary>
         public string[] GetTables()
         {
             mysqlconn.Open();
-            DataTable tablelist = mysqlconn.GetSchema("Tables");
-            mysqlconn.Close();
+            DataTable tablelist;
+            try
+            {
+                tablelist = mysqlconn.GetSchema("Tables");
+            }
+            finally
+            {
+                mysqlconn.Close();
+            }
             string[] column = new string[tablelist.Rows.Count];
             for (int i = 0; i < tablelist.Rows.Count; i++)
             {
@@ -504,12 +511,14 @@ namespace EVVINOR.Framework.Dal
                             type = System.Type.GetType("System.DateTime");
                         if (mysqltype.Contains("int"))
                             type = System.Type.GetType("System.Int32");
+                        if (mysqltype.Contains("bigint"))
+                            type = System.Type.GetType("System.Int64");
                         if (mysqltype.Contains("float"))
                             type = System.Type.GetType("System.Single");
                         if (mysqltype.Contains("tinyint"))
                             type = System.Type.GetType("System.Int16");
                         if (mysqltype.Contains("text"))
-                            type = System.Type.GetType("System.Byte[]");
+                            type = System.Type.GetType("System.String");
                         DataColumn column;
                         // A type string that matches no test gives a column with the default type.
                         if (type != null)

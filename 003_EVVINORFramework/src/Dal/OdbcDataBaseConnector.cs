@@ -117,9 +117,9 @@ namespace EVVINOR.Framework.Dal
             {
                 if (e1 != null)
                 {
-                    // Odbcconn.ConnectionString is read here, so the error text carries the full
-                    // connection string, including any credentials in it.
-                    errormessage = Odbcconn.ConnectionString + " " + e1.Message;
+                    // Only the driver's message is kept, not the connection string and its
+                    // credentials.
+                    errormessage = e1.Message;
                 }
                 else
                 {
@@ -166,7 +166,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -197,7 +197,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -229,7 +229,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -258,7 +258,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -290,7 +290,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -319,7 +319,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -351,7 +351,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -401,7 +401,7 @@ namespace EVVINOR.Framework.Dal
                 }
                 catch (Exception ex)
                 {
-                    errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                    errormessage = ex.Message;
                     errormessage = errormessage + " " + error_param_info;
                     retval = DBResult.DB_STATUS.CONNECTION_FAILED;
                 }
@@ -454,7 +454,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -472,8 +472,15 @@ namespace EVVINOR.Framework.Dal
         public string[] GetTables()
         {
             Odbcconn.Open();
-            DataTable tablelist = Odbcconn.GetSchema("Tables");
-            Odbcconn.Close();
+            DataTable tablelist;
+            try
+            {
+                tablelist = Odbcconn.GetSchema("Tables");
+            }
+            finally
+            {
+                Odbcconn.Close();
+            }
             string[] tablenames = new string[tablelist.Rows.Count];
             for (int i = 0; i < tablelist.Rows.Count; i++)
             {
@@ -504,7 +511,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = Odbcconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 return retval;
             }
             if (ExecuteSelect("Select * from " + quotedname + " where 1=0") == DBResult.DB_STATUS.EXECUTE_OK)

@@ -84,7 +84,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -122,7 +122,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -153,7 +153,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -185,7 +185,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -214,7 +214,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -246,7 +246,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -275,7 +275,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -307,7 +307,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -352,7 +352,7 @@ namespace EVVINOR.Framework.Dal
                 }
                 catch (Exception ex)
                 {
-                    errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                    errormessage = ex.Message;
                     errormessage = errormessage + " " + error_param_info;
                     retval = DBResult.DB_STATUS.CONNECTION_FAILED;
                 }
@@ -406,7 +406,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 retval = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
             return retval;
@@ -430,18 +430,25 @@ namespace EVVINOR.Framework.Dal
         /// <remarks>Note that this method may not be implemented in all providers.</remarks>
         public string[] GetTables()
         {
-            // This runs outside any try, so a failure to open the connection or to read the schema
-            // throws straight to the caller, with no status code and no stored message. A schema
-            // read that fails also leaves the connection open.
+            // A failure to open the connection or to read the schema throws straight to the caller,
+            // with no status code and no stored message. A schema read that fails still closes the
+            // connection.
             oleDbconn.Open();
             //Microsoft.Jet.OLEDB.4.0    -- access
             //MSDASQL.1                  -- oracle
             //SQLOLEDB.1                 -- sqlserver
-            DataTable schemaTable = oleDbconn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables,
-                new object[] { null, null, null, "TABLE" });
-            //Gathering the results in a string array is necessary because otherwise
-            //closing the connection afterwards will cause a runstimeexception.
-            oleDbconn.Close();
+            DataTable schemaTable;
+            try
+            {
+                schemaTable = oleDbconn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables,
+                    new object[] { null, null, null, "TABLE" });
+            }
+            finally
+            {
+                //Gathering the results in a string array is necessary because otherwise
+                //closing the connection afterwards will cause a runstimeexception.
+                oleDbconn.Close();
+            }
             string[] tablenames = new string[schemaTable.Rows.Count];
             for (int i = 0; i < schemaTable.Rows.Count; i++)
             {
@@ -480,7 +487,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception ex)
             {
-                errormessage = oleDbconn.ConnectionString + " " + ex.Message;
+                errormessage = ex.Message;
                 return retval;
             }
             //only return the first 5 columns since we're actually after the column names and not the data

@@ -115,8 +115,9 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                // Connection errors prepend the connection string rather than the statement.
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                // Connection errors keep only the driver's message, not the connection string
+                // and its credentials.
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -159,7 +160,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -197,7 +198,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -234,7 +235,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -271,7 +272,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -307,7 +308,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -343,7 +344,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -379,7 +380,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -436,7 +437,7 @@ namespace EVVINOR.Framework.Dal
                 }
                 catch (Exception DBerr)
                 {
-                    errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                    errormessage = DBerr.Message;
                     errormessage = errormessage + " " + paramcontent;
                     result = DBResult.DB_STATUS.CONNECTION_FAILED;
                 }
@@ -495,7 +496,7 @@ namespace EVVINOR.Framework.Dal
             }
             catch (Exception DBerr)
             {
-                errormessage = Sqlconn.ConnectionString + " " + DBerr.Message;
+                errormessage = DBerr.Message;
                 result = DBResult.DB_STATUS.CONNECTION_FAILED;
             }
 
@@ -526,8 +527,15 @@ namespace EVVINOR.Framework.Dal
         public string[] GetTables()
         {
             Sqlconn.Open();
-            DataTable tablelist = Sqlconn.GetSchema("Tables");
-            Sqlconn.Close();
+            DataTable tablelist;
+            try
+            {
+                tablelist = Sqlconn.GetSchema("Tables");
+            }
+            finally
+            {
+                Sqlconn.Close();
+            }
             string[] tablenames = new string[tablelist.Rows.Count];
             for (int i = 0; i < tablelist.Rows.Count; i++)
             {
