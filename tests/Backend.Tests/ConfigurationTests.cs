@@ -36,8 +36,14 @@ namespace Backend.Tests
             Assert.Equal("x", all[app + "_other.key"]);
 
             Assert.True(save(config, colour, "blue"));
+            // Saving the value a key already has still succeeds.
+            Assert.True(save(config, colour, "blue"));
             Assert.True(save(config, size, "10"));
-            Assert.Equal(new Dictionary<string, string> { { colour, "blue" }, { size, "10" } }, list(load(app)));
+            Assert.True(save(config, size, "12"));
+            Assert.Equal("12", list(config)[size]);
+            // Loaded without an application name, the update of an existing key matches no row.
+            Assert.False(save(load(""), colour, "green"));
+            Assert.Equal(new Dictionary<string, string> { { colour, "blue" }, { size, "12" } }, list(load(app)));
             Assert.Equal(2L, Scalar("SELECT COUNT(DISTINCT ID) FROM CONFIGURATION WHERE APPLICATIONNAME = @p0 AND ID IS NOT NULL", app));
         }
 

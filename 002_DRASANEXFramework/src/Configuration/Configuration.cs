@@ -92,18 +92,21 @@ namespace DRASANEX.Framework.Configuration
                 // it matches only rows whose application name equals the empty value.
                 StringBuilder updatecommand = new StringBuilder("UPDATE CONFIGURATION set value=:p1 where name=:p2 and applicationname=:p3");
                 dbstat = this.dbconn.ExecuteUpdateSafe(updatecommand.ToString(), paramnames, paramvals);
-                // EXECUTE_OK is returned even if no row matched. Neither branch changes the
-                // in-memory dictionary, so a saved value is not visible through ConfigurationList
-                // until the object is rebuilt.
-                backvalue = dbstat == DB_STATUS.EXECUTE_OK ? true : false;
+                // An update that matched no row is not a success. A saved value goes into the
+                // in-memory dictionary below, so ConfigurationList shows it at once.
+                backvalue = dbstat == DB_STATUS.EXECUTE_OK && this.dbconn.GetNrOfRowsAffected() > 0 ? true : false;
             }
             else
             {
-                // A new key goes through InsertNewValue; saving the same new key twice inserts
-                // twice, because the dictionary is never updated.
+                // A new key goes through InsertNewValue; once saved it is in the dictionary, so a
+                // second save of it updates.
                 backvalue = InsertNewValue(configkey, configvalue);
             }
 
+            if (backvalue)
+            {
+                this.config[configkey] = configvalue;
+            }
             return backvalue;
         }
 

@@ -65,8 +65,8 @@ namespace EVVINOR.Framework.Configuration
         }
 
         /// <summary>
-        /// Returns true only when the database reports success, but the in-memory list is never
-        /// updated, so ConfigurationList keeps the old value until a new Configuration is loaded.
+        /// Returns true only when the database reports success; the saved value then also goes into
+        /// the in-memory list, so ConfigurationList shows it and a second save of the key updates.
         /// </summary>
         public bool SaveConfiguration(string configkey, string configvalue)
         {
@@ -80,14 +80,16 @@ namespace EVVINOR.Framework.Configuration
                 object[] paramvals = { configvalue, configkey, ApplicationName };
                 StringBuilder sb = new StringBuilder("UPDATE CONFIGURATION set value=:p1 where name=:p2 and applicationname=:p3");
                 dbstatus = dbconn.ExecuteUpdateSafe(sb.ToString(), paramnames, paramvals);
-                // Success means the statement ran; an UPDATE that matched zero rows still returns
-                // true.
-                test = dbstatus == DBResult.DB_STATUS.EXECUTE_OK;
+                // Success means the statement ran and matched a row; an UPDATE that matched zero
+                // rows returns false.
+                test = dbstatus == DBResult.DB_STATUS.EXECUTE_OK && dbconn.GetNrOfRowsAffected() > 0;
             }
             else
             {
                 test = InsertNewValue(configkey, configvalue);
             }
+            if (test)
+                config[configkey] = configvalue;
             return test;
         }
 
