@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using EVVINOR.Framework.Log;
 using Xunit;
 
@@ -31,6 +32,11 @@ namespace Backend.Tests
             Assert.Equal(3, lines.Length);
             Assert.Equal(Header, lines[0]);
             Assert.EndsWith("\tI\t\tUser\t\tModule3\tfresh", lines[2]);
+
+            // Entries written from several threads at once all reach the file.
+            Parallel.For(0, 100, i => log.WriteLog(Enums.LogType.Information, "entry " + i, "Module4", Enums.Actor.User, Enums.Medium.File));
+            Assert.Null(log.LastException);
+            Assert.Equal(103, File.ReadAllLines(path).Length);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace DRASANEX.Framework.BPM
                 // the process started.
                 Log.Log log = new Log.Log(@"C:\temp\FlagsLog.txt", "");
                 log.WriteLog(LogType.Action, path + builder.ToString(), "Framework", Actor.System, Medium.File);
-                Process.Start(path, builder.ToString());
+                Process.Start(path, builder.ToString())?.Dispose();
             }
             catch (Exception ex)
             {

@@ -54,10 +54,10 @@ namespace EVVINOR.Framework.Log
 			sql.Append("systimestamp, :p1, :p2, :p3, :p4, :p5)");
 
 			Dal.DBResult.DB_STATUS status = dbconn.ExecuteInsertSafe(sql.ToString(), paramnames, paramvals);
-			// A failed insert is only printed to the console; the caller is not told.
+			// A failed insert throws with the connector's message, so it reaches the caller.
 			if(status != Dal.DBResult.DB_STATUS.EXECUTE_OK)
 			{
-				Console.WriteLine(dbconn.GetLastErrorMessage());
+				throw new Exception(dbconn.GetLastErrorMessage());
 			}
 
 		}

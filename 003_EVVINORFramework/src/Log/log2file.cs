@@ -81,44 +81,51 @@ namespace EVVINOR.Framework.Log
 			}
 			public void Write(string text)
 			{
-				bool newPage = false;
-				if(File.Exists(filepath))
+				// The whole write holds the lock, because the writer field is shared by every caller
+				// of the single instance.
+				lock(_lock)
 				{
+					bool newPage = false;
+					if(File.Exists(filepath))
+					{
 
-				//Determine if there is an Existing log file
-					FileInfo logInfo = new FileInfo(filepath);
-					// A file at or over the limit is overwritten from the start, not rotated, so
-					// earlier entries are lost.
-					if(logInfo.Length >= filesize)
+					//Determine if there is an Existing log file
+						FileInfo logInfo = new FileInfo(filepath);
+						// A file at or over the limit is overwritten from the start, not rotated, so
+						// earlier entries are lost.
+						if(logInfo.Length >= filesize)
+						{
+							logwriter = new StreamWriter(filepath, false);
+							newPage = true;
+						}
+						else
+						{
+							logwriter = new StreamWriter(filepath, true);
+						}
+					}
+					else
 					{
 						logwriter = new StreamWriter(filepath, false);
 						newPage = true;
 					}
-					else
+
+					try
 					{
-						logwriter = new StreamWriter(filepath, true);
+						//Write the heading information to the log file
+						if(newPage)
+						{
+							WriteFirstline();
+						}
+						//Write the log entry to the log file
+						string dts = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fffffff");
+						logwriter.WriteLine(dts + text);
+						logwriter.Flush();
 					}
-				}
-				else
-				{
-					logwriter = new StreamWriter(filepath, false);
-					newPage = true;
-				}
-
-				//Write the heading information to the log file
-				if(newPage)
-				{
-					WriteFirstline();
-				}
-				//Write the log entry to the log file
-				string dts = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fffffff");
-				lock(_lock)
-				{
-					logwriter.WriteLine(dts + text);
-					logwriter.Flush();
-
-				//Close the File
-					logwriter.Close();
+					finally
+					{
+					//Close the File
+						logwriter.Close();
+					}
 				}
 			}
 		#endregion
