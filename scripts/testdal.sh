@@ -3,5 +3,5 @@
 set -e
 cd "$(dirname "$0")/.."
 bash scripts/setup.sh
-dotnet build 004_TestDal -v q -nologo >/dev/null
-ODBCINI="$PWD/stubs/odbc.ini" exec mono 004_TestDal/bin/Debug/net48/TestDal.exe
+dotnet build TestDal -v q -nologo >/dev/null
+ODBCINI="$PWD/stubs/odbc.ini" exec mono TestDal/bin/Debug/net48/TestDal.exe
