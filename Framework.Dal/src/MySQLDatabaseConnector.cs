@@ -640,32 +640,32 @@ namespace Framework.Dal
                     try
                     {
                         // In SHOW COLUMNS rows, field 0 is the column name and field 1 is the type
-                        // text, such as "varchar(50)". The local names run the other way round.
-                        string type = Convert.ToString(result.ResultDataSet.Tables[0].Rows[i][0]);
-                        string maximumlength = Convert.ToString(result.ResultDataSet.Tables[0].Rows[i][1]);
+                        // text, such as "varchar(50)".
+                        string columnname = Convert.ToString(result.ResultDataSet.Tables[0].Rows[i][0]);
+                        string columntype = Convert.ToString(result.ResultDataSet.Tables[0].Rows[i][1]);
 
                         Type typedtype = null;
 
                         // convert string reprsentation into data type
-                        if (maximumlength.Contains("char"))
+                        if (columntype.Contains("char"))
                             typedtype = Type.GetType("System.String");
                         // The checks run in order and a later match overwrites an earlier one.
                         // "datetime" matches both date and time and still ends as DateTime.
-                        if (maximumlength.Contains("date"))
+                        if (columntype.Contains("date"))
                             typedtype = Type.GetType("System.DateTime");
-                        if (maximumlength.Contains("time"))
+                        if (columntype.Contains("time"))
                             typedtype = Type.GetType("System.DateTime");
-                        if (maximumlength.Contains("int"))
+                        if (columntype.Contains("int"))
                             typedtype = Type.GetType("System.Int32");
-                        if (maximumlength.Contains("bigint"))
+                        if (columntype.Contains("bigint"))
                             typedtype = Type.GetType("System.Int64");
-                        if (maximumlength.Contains("float"))
+                        if (columntype.Contains("float"))
                             typedtype = Type.GetType("System.Single");
                         // This must stay after the "int" check so that "tinyint(1)" ends as Int16
                         // rather than Int32.
-                        if (maximumlength.Contains("tinyint"))
+                        if (columntype.Contains("tinyint"))
                             typedtype = Type.GetType("System.Int16");
-                        if (maximumlength.Contains("text"))
+                        if (columntype.Contains("text"))
                             typedtype = Type.GetType("System.String");
 
                         DataColumn column;
@@ -673,9 +673,9 @@ namespace Framework.Dal
                         // A type text that matches nothing, such as "decimal(10,2)", gives a
                         // column with DataColumn's default type, string.
                         if (typedtype != null)
-                            column = new DataColumn(type, typedtype);
+                            column = new DataColumn(columnname, typedtype);
                         else
-                            column = new DataColumn(type);
+                            column = new DataColumn(columnname);
 
                         if (retvals != null)
                             retvals.Add(column);
