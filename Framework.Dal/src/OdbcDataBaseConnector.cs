@@ -7,7 +7,7 @@ namespace Framework.Dal
 {
     /// <summary>
     /// ODBC counterpart of the MySQL connector. It follows the same open and close rules and status
-    /// reporting, but gives no column information.
+    /// reporting.
     /// </summary>
     public class OdbcDataBaseConnector : IDataBaseConnector
     {
