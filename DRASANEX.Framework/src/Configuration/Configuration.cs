@@ -94,7 +94,7 @@ namespace DRASANEX.Framework.Configuration
                 dbstat = this.dbconn.ExecuteUpdateSafe(updatecommand.ToString(), paramnames, paramvals);
                 // An update that matched no row is not a success. A saved value goes into the
                 // in-memory dictionary below, so ConfigurationList shows it at once.
-                backvalue = dbstat == DB_STATUS.EXECUTE_OK && this.dbconn.GetNrOfRowsAffected() > 0 ? true : false;
+                backvalue = dbstat == DB_STATUS.EXECUTE_OK && this.dbconn.GetNrOfRowsAffected() > 0;
             }
             else
             {

@@ -505,8 +505,7 @@ namespace EVVINOR.Framework.Dal
 
             // This goes through ExecuteSelect, so it replaces the stored DataSet and may overwrite
             // the error message.
-            DBResult.DB_STATUS temp = this.ExecuteSelect(strStmnt);
-            if (temp == DBResult.DB_STATUS.EXECUTE_OK)
+            if (this.ExecuteSelect(strStmnt) == DBResult.DB_STATUS.EXECUTE_OK)
             {
                 // The returned collection belongs to the stored DataSet, which the next select
                 // replaces.

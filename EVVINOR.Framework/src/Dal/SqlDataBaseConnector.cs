@@ -585,8 +585,7 @@ namespace EVVINOR.Framework.Dal
         {
             get
             {
-                string returnstring = "SQL";
-                return (returnstring);
+                return "SQL";
             }//get
         }//Provider ................................................
     }

@@ -22,7 +22,6 @@ namespace EVVINOR.Framework.Xml
             System.Xml.XmlReader reader = null;
 
             System.Xml.XmlReaderSettings setting = new System.Xml.XmlReaderSettings();
-            System.Xml.Schema.XmlSchemaSet Pricingxmlschemaset = new System.Xml.Schema.XmlSchemaSet();
             Boolean IsfileToValidate;
             try
             {
@@ -79,7 +78,6 @@ namespace EVVINOR.Framework.Xml
             System.Xml.XmlReader reader = null;
 
             System.Xml.XmlReaderSettings setting = new System.Xml.XmlReaderSettings();
-            System.Xml.Schema.XmlSchemaSet Pricingxmlschemaset = new System.Xml.Schema.XmlSchemaSet();
             Boolean IsfileToValidate;
             try
             {
